@@ -345,7 +345,7 @@ namespace MelreZa
                             int score     = br.ReadInt32();
                             // Decodes the name bytes with Windows code page 1252, one character
                             // per byte.
-                            string raw    = Encoding.GetEncoding(1252).GetString(nameBytes);
+                            string raw    = CodePagesEncodingProvider.Instance.GetEncoding(1252)!.GetString(nameBytes);
                             // Removes every brace-wrapped run of exactly six hex digits, such as
                             // {FF00AA}. The loop below then drops characters below 32 and
                             // character 127.
