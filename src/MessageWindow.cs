@@ -34,7 +34,7 @@ namespace MelreZa
         {
             try
             {
-                var ico = System.Drawing.Icon.ExtractAssociatedIcon(Assembly.GetExecutingAssembly().Location);
+                using var ico = System.Drawing.Icon.ExtractAssociatedIcon(Assembly.GetExecutingAssembly().Location);
                 if (ico != null)
                     imgIcon.Source = Imaging.CreateBitmapSourceFromHIcon(
                         ico.Handle,

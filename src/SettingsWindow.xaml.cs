@@ -75,7 +75,7 @@ namespace MelreZa
             {
                 // The icon is taken from the running executable's own file and scaled to 16x16;
                 // any failure leaves the image empty.
-                var icon = System.Drawing.Icon.ExtractAssociatedIcon(Assembly.GetExecutingAssembly().Location);
+                using var icon = System.Drawing.Icon.ExtractAssociatedIcon(Assembly.GetExecutingAssembly().Location);
                 if (icon != null)
                 {
                     imgIcon.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHIcon(
@@ -249,7 +249,7 @@ namespace MelreZa
                 txtOMPPath.Text = dir;
                 chkUseOMP.IsEnabled = true;
                 chkUseOMP.IsChecked = true;
-                chkUseOMP.Foreground = brushes.White;
+                chkUseOMP.Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(0xFF, 0xB4, 0xAE, 0xFF));
             }
         }
 
@@ -272,7 +272,7 @@ namespace MelreZa
             data["GTAPath"] = _gtaPath;
             data["ompPath"] = _ompPath;
             data["UseOMP"] = chkUseOMP.IsChecked == true ? "true" : "false";
-            WriteConfig(data);
+            bool saved = WriteConfig(data);
 
             // Update registry for SA-MP
             try
@@ -280,15 +280,24 @@ namespace MelreZa
                 // CreateSubKey opens the key under the current user, or creates it if it is
                 // missing. The stored value is the full executable path, for example "D:\GTA\"
                 // becomes "D:\GTA\gta_sa.exe". Registry errors are swallowed, so the dialog still
-                // closes as saved.
+                // closes as saved. With no game folder known, the value is left as it is.
                 var reg = Registry.CurrentUser.CreateSubKey(@"Software\SAMP");
-                if (reg != null)
+                if (reg != null && !string.IsNullOrEmpty(_gtaPath))
                 {
                     reg.SetValue("gta_sa_exe", System.IO.Path.Combine(_gtaPath, "gta_sa.exe"));
                     reg.Close();
                 }
             }
             catch { }
+
+            // A settings file that could not be written keeps the dialog open, so the user can
+            // retry or cancel.
+            if (!saved)
+            {
+                MessageBox.Show("Settings could not be saved to " + configFile,
+                    "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                return;
+            }
 
             // A true result tells the ShowDialog caller that settings were written; Cancel and
             // Close both report false.
@@ -311,7 +320,7 @@ namespace MelreZa
         #region Config
 
         /// <summary>
-        /// Errors are swallowed here, so a folder that cannot be created only shows up as a silent
+        /// Errors are swallowed here, so a folder that cannot be created only shows up as a
         /// write failure later.
         /// </summary>
         private static void EnsureConfigDir()
@@ -348,10 +357,10 @@ namespace MelreZa
         }
 
         /// <summary>
-        /// Rewrites the whole file with one key=value line per entry; any error is swallowed and
-        /// leaves the file as it was.
+        /// Rewrites the whole file with one key=value line per entry; any error returns false,
+        /// which the caller reports.
         /// </summary>
-        private void WriteConfig(Dictionary<string, string> data)
+        private bool WriteConfig(Dictionary<string, string> data)
         {
             try
             {
@@ -360,8 +369,9 @@ namespace MelreZa
                 foreach (var kv in data)
                     lines.Add(kv.Key + "=" + kv.Value);
                 File.WriteAllLines(configFile, lines);
+                return true;
             }
-            catch { }
+            catch { return false; }
         }
 
         /// <summary>
@@ -377,7 +387,7 @@ namespace MelreZa
 
             try
             {
-                var reg = Registry.CurrentUser.OpenSubKey(@"Software\SAMP");
+                using var reg = Registry.CurrentUser.OpenSubKey(@"Software\SAMP");
                 var val = reg?.GetValue("gta_sa_exe")?.ToString();
                 if (!string.IsNullOrEmpty(val))
                 {
