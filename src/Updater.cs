@@ -75,7 +75,7 @@ namespace MelreZa
                     {
                         try
                         {
-                            var msg = new MelreZa.MessageWindow { Owner = owner };
+                            var msg = new MessageWindow { Owner = owner };
                             msg.Set(
                                 "Update Available",
                                 $"A new launcher version v{latest} is available. Do you want to download it?",
@@ -84,16 +84,15 @@ namespace MelreZa
                             // declined dialog does nothing.
                             if (msg.ShowDialog() == true)
                             {
-                                var url = DownloadUrl;
                                 try
                                 {
-                                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true });
+                                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(DownloadUrl) { UseShellExecute = true });
                                 }
                                 catch
                                 {
                                     // Shown when the shell cannot open the page.
                                     MessageBox.Show(
-                                        $"Please visit our website to download the latest version.",
+                                        "Please visit our website to download the latest version.",
                                         "Update", MessageBoxButton.OK, MessageBoxImage.Information);
                                 }
                             }
