@@ -22,8 +22,8 @@ namespace MelreZa
             InitializeComponent();
             // Hover recolours the two stroke brushes named in the XAML, and leaving the button
             // restores their grey.
-            btnClose.MouseEnter += (s, e) => { closeStrokeBrushA.Color = Colors.White; closeStrokeBrushB.Color = Colors.White; };
-            btnClose.MouseLeave += (s, e) => { closeStrokeBrushA.Color = Color.FromRgb(0x55, 0x55, 0x55); closeStrokeBrushB.Color = Color.FromRgb(0x55, 0x55, 0x55); };
+            btnClose.MouseEnter += (s, e) => { closeStrokeBrushA.Color = CloseHover.Color; closeStrokeBrushB.Color = CloseHover.Color; };
+            btnClose.MouseLeave += (s, e) => { closeStrokeBrushA.Color = CloseNormal.Color; closeStrokeBrushB.Color = CloseNormal.Color; };
         }
 
         private void Border_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
