@@ -99,7 +99,7 @@ namespace MelreZa
             }
         }
 
-        private void TitleBar_MouseDown(object sender, MouseButtonEventArgs e)
+        private void WindowBorder_MouseDown(object sender, MouseButtonEventArgs e)
         {
             // This handler sits on the whole outer border, so a left press on the window outside
             // the buttons drags it.
@@ -286,7 +286,7 @@ namespace MelreZa
             try
             {
                 var addrTask = Dns.GetHostAddressesAsync(host);
-                if (!addrTask.Wait(2000)) return null;
+                if (!addrTask.Wait(timeoutMs)) return null;
                 IPAddress ip = null;
                 // Takes the first IPv4 address, because the request has room for exactly four
                 // address bytes.
